@@ -1,0 +1,23 @@
+namespace Sollaza.ErrorReporting.CustomControls
+{
+    /// <summary>
+    ///  Represents a state of a task.
+    /// </summary>
+    public enum TaskState
+    {
+        /// <summary>
+        /// Indicates that the task is pending
+        /// </summary>
+        Pending,
+        
+        /// <summary>
+        /// Indicates that the task is in progress
+        /// </summary>
+        InProgress,
+        
+        /// <summary>
+        /// Indicates that the task is complete
+        /// </summary>
+        Complete
+    }
+}

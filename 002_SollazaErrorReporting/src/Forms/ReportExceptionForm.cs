@@ -1,0 +1,423 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Net.NetworkInformation;
+using System.Windows.Forms;
+using Sollaza.ErrorReporting.Properties;
+using Microsoft.Win32;
+
+namespace Sollaza.ErrorReporting.Forms
+{
+    /// <summary>
+    /// Dialog that offers to send the error or diagnostics report, or to save it to the desktop
+    /// when sending is not offered.
+    /// </summary>
+    public class ReportExceptionForm : Form
+    {
+        private readonly IErrorReport _errorReport;
+        private bool? _isOnline;
+        private IContainer components;
+        private Panel contentPanel;
+        private PictureBox assemblyIconPictureBox;
+        private Label mainInstructionLabel;
+        private Button sendReportButton;
+        private Button cancelButton;
+        private Label contentLabel;
+        private Button saveReportButton;
+
+        public ReportExceptionForm()
+        {
+            InitializeComponent();
+        }
+
+        public ReportExceptionForm(IErrorReport reportingService)
+            : this()
+        {
+            _errorReport = reportingService;
+        }
+
+        /// <summary>
+        /// Sending is offered only when the local-save setting is off and either the report says it
+        /// can send or a server answers a ping.
+        /// </summary>
+        private bool CanSendReport
+        {
+            get
+            {
+                if (AllowLocalSaveSettingEnabled())
+                {
+                    return false;
+                }
+                
+                if (_errorReport != null && _errorReport.CanSend)
+                {
+                    return true;
+                }
+
+                if (_isOnline == null)
+                {
+                    // don't detect this more than once to prevent a performance hit because of the ping
+                    _isOnline = DetectServerConnection();
+                }
+
+                // DetectServerConnection never returns null, so this branch only guards the
+                // nullable field.
+                if (_isOnline == null)
+                {
+                    return false;
+                }
+
+                return _isOnline.Value;
+            }
+        }
+
+        /// <summary>
+        /// Reads the AllowLocalSave value under the machine-wide key; a missing key or value, a
+        /// non-integer value or any read error all count as off.
+        /// </summary>
+        private bool AllowLocalSaveSettingEnabled()
+        {
+            RegistryKey baseKey = Registry.LocalMachine.OpenSubKey(@"Software\Sollaza\Common\ErrorReporting");
+            if (baseKey == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                object value = baseKey.GetValue("AllowLocalSave");
+                // The cast throws for a value that is not a boxed int, such as a string, and the
+                // catch turns that into false.
+                return value != null && (int)value != 0;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                // The key is closed on every path, including when the cast throws.
+                baseKey.Close();
+            }
+        }
+
+        /// <summary>
+        /// The second host is pinged only if the first does not answer. Each Send blocks the UI
+        /// thread until it times out, and any exception, such as having no network, counts as
+        /// offline.
+        /// </summary>
+        private bool DetectServerConnection()
+        {
+            try
+            {
+                using (var ping = new Ping())
+                {
+                    PingReply reply = ping.Send("sawebservice.red-gate.com");
+                    return reply.Status == IPStatus.Success || ping.Send("www.vendor.example").Status == IPStatus.Success;
+                }
+            }
+            catch
+            {
+                // ping fails. Maybe the machine is offline?
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Shows exactly one of the send and save buttons; in the save case the save button becomes
+        /// the Enter-key default.
+        /// </summary>
+        private void ReportExceptionForm_Load(object sender, EventArgs e)
+        {
+            Text = AssemblyInformation.Title;
+            assemblyIconPictureBox.Image = AssemblyInformation.Icon.ToBitmap();
+            mainInstructionLabel.ForeColor = ThemeManager.GetMainInstructionColor();
+            UpdateContent();
+
+            if (CanSendReport)
+            {
+                saveReportButton.Visible = false;
+                saveReportButton.Enabled = false;
+            }
+            else
+            {
+                sendReportButton.Enabled = false;
+                sendReportButton.Visible = false;
+                // Right-aligns the save button where the hidden send button ended, e.g. send Right
+                // 300 and save Width 90 give Left 210.
+                saveReportButton.Left = sendReportButton.Right - saveReportButton.Width;
+                AcceptButton = saveReportButton;
+            }
+        }
+
+        /// <summary>
+        /// Fills in the label texts, then enlarges the panel and the window by the height the
+        /// labels gained.
+        /// </summary>
+        private void UpdateContent()
+        {
+            int originalMainInstructionBottom = mainInstructionLabel.Bottom;
+            int originalContentBottom = contentLabel.Bottom;
+            
+            SetLabelMaximumSize(mainInstructionLabel);
+            SetLabelMaximumSize(contentLabel);
+
+            // The diagnostics texts replace the designer texts before formatting, so they also go
+            // through the {0} title substitution below.
+            if (_errorReport.Exception is SubmitDiagnosticsException)
+            {
+                mainInstructionLabel.Text = Resources.SubmitDiagnosticsExceptionMainInstruction;
+                contentLabel.Text = Resources.SubmitDiagnosticsExceptionContent;
+                saveReportButton.Text = Resources.SaveDiagnosticsButton;
+                sendReportButton.Text = Resources.SendDiagnosticsButton;
+            }
+
+            mainInstructionLabel.Text = string.Format(mainInstructionLabel.Text, AssemblyInformation.Title);
+            contentLabel.Text = string.Format(contentLabel.Text, AssemblyInformation.Title);
+
+            int mainInstructionBottom = mainInstructionLabel.Bottom;
+            int mainInstructionHeightDelta = mainInstructionBottom - originalMainInstructionBottom;
+            contentLabel.Top += mainInstructionHeightDelta;
+
+            int contentBottom = contentLabel.Bottom;
+            int contentHeightDelta = contentBottom - originalContentBottom;
+
+            int windowResizeHeightDelta = mainInstructionHeightDelta + contentHeightDelta;
+            contentPanel.Height += windowResizeHeightDelta;
+            Height += windowResizeHeightDelta;
+
+            // move the window up half of the resize height because we want it to still be centered
+            Top -= windowResizeHeightDelta / 2;
+        }
+
+        /// <summary>
+        /// Width limit = parent client width - right padding - label Left, e.g. 400 - 10 - 60 =
+        /// 330, with unbounded height so the text wraps.
+        /// </summary>
+        private void SetLabelMaximumSize(Label label)
+        {
+            int maximumWidth = label.Parent.ClientRectangle.Width - label.Parent.Padding.Right - label.Left;
+            label.MaximumSize = new Size(maximumWidth, int.MaxValue);
+        }
+
+        private void contentPanel_Paint(object sender, PaintEventArgs e)
+        {
+            var panel = (Control)sender;
+            e.Graphics.DrawLine(
+                SystemPens.ControlLight,
+                panel.ClientRectangle.Left,
+                panel.ClientRectangle.Bottom - 1,
+                panel.ClientRectangle.Right - 1,
+                panel.ClientRectangle.Bottom - 1);
+        }
+
+        private void sendReportButton_Click(object sender, EventArgs e)
+        {
+            // Both buttons stay disabled while the progress window is open, so the report cannot
+            // be sent twice or the dialog cancelled midway.
+            sendReportButton.Enabled = false;
+            cancelButton.Enabled = false;
+            
+            using (var progressForm = new SendProgressForm(_errorReport))
+            {
+                progressForm.ShowDialog();
+            
+                if (progressForm.Failed)
+                {
+                    ShowSendFailure(progressForm.ErrorMessage);
+                }
+                else
+                {
+                    // A null ReportID becomes Guid.Empty so Guid.Parse does not throw on null; a
+                    // string that is not a GUID would still throw.
+                    ShowSendSuccess(Guid.Parse(progressForm.ReportID ?? Guid.Empty.ToString()));
+                }
+            }
+            
+            // The form closes whichever result dialog was shown.
+            Close();
+        }
+
+        private void ShowSendFailure(string errorMessage)
+        {
+            string caption = AssemblyInformation.Title;
+            string mainInstruction = Resources.ErrorSendingReport;
+            string content = errorMessage;
+            
+            new Sollaza.Controls.TaskDialog
+            {
+                Caption = caption,
+                CommonIcon = Sollaza.Controls.TaskDialog.CommonIconTypes.Error,
+                CommonButtons = Sollaza.Controls.TaskDialog.CommonButtonTypes.Close,
+                AllowDialogCancellation = true,
+                MainInstruction = mainInstruction,
+                Content = content
+            }.Show(this);
+        }
+
+        private void ShowSendSuccess(Guid reportID)
+        {
+            string caption = AssemblyInformation.Title;
+            string subject = string.Format("My recent error report ({0})", reportID);
+            // EscapeDataString percent-encodes the spaces and parentheses so the whole subject
+            // stays one query value.
+            string ticketUrl = string.Format("http://support.vendor.example/anonymous_requests/new?ticket[subject]={0}", Uri.EscapeDataString(subject));
+
+            var dialog = new Sollaza.Controls.TaskDialog
+            {
+                Caption = caption,
+                CustomIcon = AssemblyInformation.Icon,
+                CommonButtons = Sollaza.Controls.TaskDialog.CommonButtonTypes.Close,
+                AllowDialogCancellation = true,
+                MainInstruction = _errorReport.Exception is SubmitDiagnosticsException ? Resources.DiagnosticsSentMainInstruction : Resources.ReportSentMainInstruction,
+                Content = string.Format(Resources.ReportSentContent, ticketUrl),
+                EnableHyperlinks = true,
+            };
+            dialog.HyperlinkClick += taskDialog_HyperlinkClick;
+            dialog.Show(this);
+        }
+
+        /// <summary>
+        /// Opens whatever link the task dialog reports, using the shell's default handler.
+        /// </summary>
+        private static void taskDialog_HyperlinkClick(object sender, Sollaza.Controls.TaskDialogHyperlinkClickEventArgs e)
+        {
+            System.Diagnostics.Process.Start(e.HRef);
+        }
+
+        private void saveReportButton_Click(object sender, EventArgs e)
+        {
+            saveReportButton.Enabled = false;
+            cancelButton.Enabled = false;
+
+            // The time is read once so every field comes from the same moment. Fields are
+            // zero-padded, e.g. month 3 becomes 03, and hyphens separate the time parts because
+            // colons are not allowed in file names.
+            DateTime now = DateTime.Now;
+
+            string fileName;
+            if (_errorReport.Exception as SubmitDiagnosticsException != null)
+            {
+                fileName = string.Format(
+                    "{0} diagnostics ({1:D4}-{2:D2}-{3:D2} {4:D2}-{5:D2}-{6:D2}).saencryptedreport",
+                    AssemblyInformation.Title,
+                    now.Year,
+                    now.Month,
+                    now.Day,
+                    now.Hour,
+                    now.Minute,
+                    now.Second);
+            }
+            else
+            {
+                fileName = string.Format(
+                    "{0} error report ({1:D4}-{2:D2}-{3:D2} {4:D2}-{5:D2}-{6:D2}).saencryptedreport",
+                    AssemblyInformation.Title,
+                    now.Year,
+                    now.Month,
+                    now.Day,
+                    now.Hour,
+                    now.Minute,
+                    now.Second);
+            }
+            
+            string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), fileName);
+            using (var progressForm = new SaveProgressForm(_errorReport, filePath))
+            {
+                // ShowDialog returns only after the worker thread has closed the progress window.
+                progressForm.ShowDialog();
+                ShowSaveSuccess(filePath);
+            }
+            
+            Close();
+        }
+
+        /// <summary>
+        /// Shows the saved file's name without its extension.
+        /// </summary>
+        private void ShowSaveSuccess(string filePath)
+        {
+            var dialog = new Sollaza.Controls.TaskDialog
+                         {
+                             Caption = AssemblyInformation.Title,
+                             CustomIcon = AssemblyInformation.Icon,
+                             CommonButtons = Sollaza.Controls.TaskDialog.CommonButtonTypes.Close,
+                             AllowDialogCancellation = true,
+                             MainInstruction = _errorReport.Exception is SubmitDiagnosticsException ? Resources.DiagnosticsSavedMainInstruction : Resources.ReportSavedMainInstruction,
+                             Content = string.Format( _errorReport.Exception is SubmitDiagnosticsException ? Resources.DiagnosticsSavedContent : Resources.ReportSavedContent, Path.GetFileNameWithoutExtension(filePath)),
+                             EnableHyperlinks = true,
+                         };
+            dialog.HyperlinkClick += taskDialog_HyperlinkClick;
+            dialog.Show(this);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(ReportExceptionForm));
+            contentPanel = new Panel();
+            contentLabel = new Label();
+            mainInstructionLabel = new Label();
+            assemblyIconPictureBox = new PictureBox();
+            sendReportButton = new Button();
+            cancelButton = new Button();
+            saveReportButton = new Button();
+            contentPanel.SuspendLayout();
+            ((ISupportInitialize)assemblyIconPictureBox).BeginInit();
+            SuspendLayout();
+            contentPanel.BackColor = SystemColors.Window;
+            contentPanel.Controls.Add(contentLabel);
+            contentPanel.Controls.Add(mainInstructionLabel);
+            contentPanel.Controls.Add(assemblyIconPictureBox);
+            resources.ApplyResources(contentPanel, "contentPanel");
+            contentPanel.Name = "contentPanel";
+            contentPanel.Paint += contentPanel_Paint;
+            resources.ApplyResources(contentLabel, "contentLabel");
+            contentLabel.Name = "contentLabel";
+            resources.ApplyResources(mainInstructionLabel, "mainInstructionLabel");
+            mainInstructionLabel.Name = "mainInstructionLabel";
+            resources.ApplyResources(assemblyIconPictureBox, "assemblyIconPictureBox");
+            assemblyIconPictureBox.Name = "assemblyIconPictureBox";
+            assemblyIconPictureBox.TabStop = false;
+            resources.ApplyResources(sendReportButton, "sendReportButton");
+            sendReportButton.Name = "sendReportButton";
+            sendReportButton.UseVisualStyleBackColor = true;
+            sendReportButton.Click += sendReportButton_Click;
+            resources.ApplyResources(cancelButton, "cancelButton");
+            cancelButton.DialogResult = DialogResult.Cancel;
+            cancelButton.Name = "cancelButton";
+            cancelButton.UseVisualStyleBackColor = true;
+            resources.ApplyResources(saveReportButton, "saveReportButton");
+            saveReportButton.Name = "saveReportButton";
+            saveReportButton.UseVisualStyleBackColor = true;
+            saveReportButton.Click += saveReportButton_Click;
+            AcceptButton = sendReportButton;
+            resources.ApplyResources(this, "$this");
+            AutoScaleMode = AutoScaleMode.Font;
+            CancelButton = cancelButton;
+            Controls.Add(cancelButton);
+            Controls.Add(saveReportButton);
+            Controls.Add(sendReportButton);
+            Controls.Add(contentPanel);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            Name = "ReportExceptionForm";
+            TopMost = true;
+            Load += ReportExceptionForm_Load;
+            contentPanel.ResumeLayout(false);
+            contentPanel.PerformLayout();
+            ((ISupportInitialize)assemblyIconPictureBox).EndInit();
+            ResumeLayout(false);
+        }
+    }
+}
