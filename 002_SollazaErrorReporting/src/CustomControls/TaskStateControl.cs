@@ -10,31 +10,43 @@ namespace Sollaza.ErrorReporting.CustomControls
     /// <summary>
     /// Shows one task's state as an icon beside a label; the label is bold only while the task is
     /// in progress.
+    /// A task state control represents a task that takes an undeterminable amount of time;
+    /// it can be pending, in progress, or complete
     /// </summary>
-    public class TaskStateControl : UserControl
+    public partial class TaskStateControl : UserControl
     {
         private TaskState _taskState;
         private Font _boldFont;
-        private IContainer components;
-        private PictureBox pictureBox;
-        private Label label;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TaskStateControl"/> class.
+        /// </summary>
         public TaskStateControl()
         {
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Gets the bold font.
+        /// </summary>
+        /// <value>The bold font.</value>
         private Font BoldFont
         {
             get
             {
                 // The bold font is built from the control's Font on first use and then reused for
                 // later state changes.
+                // The bold font is built once from the control's Font at first use. A later change
+                // to Font is not reflected in it.
                 LazyInitializer.EnsureInitialized(ref _boldFont, () => new Font(Font, FontStyle.Bold));
                 return _boldFont;
             }
         }
 
+        /// <summary>
+        /// Gets or sets the state text.
+        /// </summary>
+        /// <value>The state text.</value>
         [Category("Appearance")]
         public string StateText
         {
@@ -42,6 +54,10 @@ namespace Sollaza.ErrorReporting.CustomControls
             set { label.Text = value; }
         }
 
+        /// <summary>
+        /// Gets or sets the state.
+        /// </summary>
+        /// <value>The state.</value>
         [Category("Appearance")]
         public TaskState TaskState
         {
@@ -50,6 +66,9 @@ namespace Sollaza.ErrorReporting.CustomControls
             {
                 _taskState = value;
 
+                // Only InProgress is bold, while Pending and Complete restore the control's own
+                // Font. The designer sets this property in InitializeComponent, so these
+                // assignments also run during construction.
                 switch (_taskState)
                 {
                     case TaskState.Pending:
@@ -67,40 +86,10 @@ namespace Sollaza.ErrorReporting.CustomControls
                     default:
                         // Only Pending, InProgress and Complete are accepted; any other value
                         // throws.
+                        // Values outside the three TaskState members throw ArgumentException.
                         throw new ArgumentException();
                 }
             }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        private void InitializeComponent()
-        {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(TaskStateControl));
-            pictureBox = new PictureBox();
-            label = new Label();
-            ((ISupportInitialize)pictureBox).BeginInit();
-            SuspendLayout();
-            resources.ApplyResources(pictureBox, "pictureBox");
-            pictureBox.Name = "pictureBox";
-            pictureBox.TabStop = false;
-            resources.ApplyResources(label, "label");
-            label.Name = "label";
-            resources.ApplyResources(this, "$this");
-            AutoScaleMode = AutoScaleMode.Font;
-            Controls.Add(pictureBox);
-            Controls.Add(label);
-            Name = "TaskStateControl";
-            ((ISupportInitialize)pictureBox).EndInit();
-            ResumeLayout(false);
-            PerformLayout();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Net.NetworkInformation;
@@ -12,25 +11,25 @@ namespace Sollaza.ErrorReporting.Forms
     /// <summary>
     /// Dialog that offers to send the error or diagnostics report, or to save it to the desktop
     /// when sending is not offered.
+    /// Form that displays an exception report
     /// </summary>
-    public class ReportExceptionForm : Form
+    public partial class ReportExceptionForm : Form
     {
         private readonly IErrorReport _errorReport;
         private bool? _isOnline;
-        private IContainer components;
-        private Panel contentPanel;
-        private PictureBox assemblyIconPictureBox;
-        private Label mainInstructionLabel;
-        private Button sendReportButton;
-        private Button cancelButton;
-        private Label contentLabel;
-        private Button saveReportButton;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ReportExceptionForm"/> class.
+        /// </summary>
         public ReportExceptionForm()
         {
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ReportExceptionForm"/> class.
+        /// </summary>
+        /// <param name="reportingService">The reporting service.</param>
         public ReportExceptionForm(IErrorReport reportingService)
             : this()
         {
@@ -39,12 +38,15 @@ namespace Sollaza.ErrorReporting.Forms
 
         /// <summary>
         /// Sending is offered only when the local-save setting is off and either the report says it
-        /// can send or a server answers a ping.
+        /// can send or a server answers a ping. The ping result is cached in _isOnline, so the ping
+        /// runs at most once per form.
         /// </summary>
         private bool CanSendReport
         {
             get
             {
+                // The machine-wide setting wins over everything else and forces the save-only
+                // layout.
                 if (AllowLocalSaveSettingEnabled())
                 {
                     return false;
@@ -79,6 +81,8 @@ namespace Sollaza.ErrorReporting.Forms
         private bool AllowLocalSaveSettingEnabled()
         {
             RegistryKey baseKey = Registry.LocalMachine.OpenSubKey(@"Software\Sollaza\Common\ErrorReporting");
+            // OpenSubKey returns null when the key does not exist, which counts as the setting
+            // being off.
             if (baseKey == null)
             {
                 return false;
@@ -88,7 +92,8 @@ namespace Sollaza.ErrorReporting.Forms
             {
                 object value = baseKey.GetValue("AllowLocalSave");
                 // The cast throws for a value that is not a boxed int, such as a string, and the
-                // catch turns that into false.
+                // catch turns that into false. The value must be a DWORD; a zero or absent value
+                // also means off.
                 return value != null && (int)value != 0;
             }
             catch
@@ -113,6 +118,8 @@ namespace Sollaza.ErrorReporting.Forms
             {
                 using (var ping = new Ping())
                 {
+                    // Ping.Send is synchronous, so the UI thread waits for each reply or timeout. A
+                    // PingException, such as for an unresolvable name, counts as offline.
                     PingReply reply = ping.Send("sawebservice.red-gate.com");
                     return reply.Status == IPStatus.Success || ping.Send("www.vendor.example").Status == IPStatus.Success;
                 }
@@ -130,6 +137,7 @@ namespace Sollaza.ErrorReporting.Forms
         /// </summary>
         private void ReportExceptionForm_Load(object sender, EventArgs e)
         {
+            // set up main form with information from the executable
             Text = AssemblyInformation.Title;
             assemblyIconPictureBox.Image = AssemblyInformation.Icon.ToBitmap();
             mainInstructionLabel.ForeColor = ThemeManager.GetMainInstructionColor();
@@ -147,6 +155,8 @@ namespace Sollaza.ErrorReporting.Forms
                 // Right-aligns the save button where the hidden send button ended, e.g. send Right
                 // 300 and save Width 90 give Left 210.
                 saveReportButton.Left = sendReportButton.Right - saveReportButton.Width;
+                // The designer makes sendReportButton the AcceptButton, so Enter is moved to the
+                // visible save button.
                 AcceptButton = saveReportButton;
             }
         }
@@ -154,12 +164,17 @@ namespace Sollaza.ErrorReporting.Forms
         /// <summary>
         /// Fills in the label texts, then enlarges the panel and the window by the height the
         /// labels gained.
+        /// Updates the content to show appropriate text.
         /// </summary>
         private void UpdateContent()
         {
+            // ensure correct layout by saving current positioning
             int originalMainInstructionBottom = mainInstructionLabel.Bottom;
             int originalContentBottom = contentLabel.Bottom;
-            
+
+            // Assign some MaximumSizes to make autosizing correctly with text wrapping.
+            // Guidelines suggest all labels in standard task dialogs are 327 pixels wide, 
+            // which is easily accommodated but we'll be flexible.
             SetLabelMaximumSize(mainInstructionLabel);
             SetLabelMaximumSize(contentLabel);
 
@@ -173,16 +188,23 @@ namespace Sollaza.ErrorReporting.Forms
                 sendReportButton.Text = Resources.SendDiagnosticsButton;
             }
 
+            // The resource texts carry a {0} placeholder for the title. A stray brace in a
+            // localized string makes string.Format throw FormatException.
             mainInstructionLabel.Text = string.Format(mainInstructionLabel.Text, AssemblyInformation.Title);
             contentLabel.Text = string.Format(contentLabel.Text, AssemblyInformation.Title);
 
             int mainInstructionBottom = mainInstructionLabel.Bottom;
             int mainInstructionHeightDelta = mainInstructionBottom - originalMainInstructionBottom;
+            // move the content label down by the new height
             contentLabel.Top += mainInstructionHeightDelta;
 
+            // This is measured after the move above, so it includes mainInstructionHeightDelta
+            // as well as the content label's own growth. Example: main grows 15 and content 30,
+            // giving 45 here, a total of 60, and the form moving up 30.
             int contentBottom = contentLabel.Bottom;
             int contentHeightDelta = contentBottom - originalContentBottom;
 
+            // adjust the panel and form by the increase in the two string labels
             int windowResizeHeightDelta = mainInstructionHeightDelta + contentHeightDelta;
             contentPanel.Height += windowResizeHeightDelta;
             Height += windowResizeHeightDelta;
@@ -194,16 +216,26 @@ namespace Sollaza.ErrorReporting.Forms
         /// <summary>
         /// Width limit = parent client width - right padding - label Left, e.g. 400 - 10 - 60 =
         /// 330, with unbounded height so the text wraps.
+        /// Sets the label maximum size to the value some standards suggest so the labels 
+        /// always wrap the text at the appropriate time and autosize correctly.
         /// </summary>
+        /// <param name="label">The label.</param>
         private void SetLabelMaximumSize(Label label)
         {
             int maximumWidth = label.Parent.ClientRectangle.Width - label.Parent.Padding.Right - label.Left;
             label.MaximumSize = new Size(maximumWidth, int.MaxValue);
         }
 
+        /// <summary>
+        /// Handles the Paint event of the contentPanel control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.Windows.Forms.PaintEventArgs"/> instance containing the event data.</param>
         private void contentPanel_Paint(object sender, PaintEventArgs e)
         {
             var panel = (Control)sender;
+            // This draws a one-pixel separator along the panel's bottom edge. ClientRectangle's
+            // Right and Bottom are exclusive, hence the -1.
             e.Graphics.DrawLine(
                 SystemPens.ControlLight,
                 panel.ClientRectangle.Left,
@@ -212,6 +244,11 @@ namespace Sollaza.ErrorReporting.Forms
                 panel.ClientRectangle.Bottom - 1);
         }
 
+        /// <summary>
+        /// Handles the Click event of the sendReportButton control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void sendReportButton_Click(object sender, EventArgs e)
         {
             // Both buttons stay disabled while the progress window is open, so the report cannot
@@ -221,6 +258,8 @@ namespace Sollaza.ErrorReporting.Forms
             
             using (var progressForm = new SendProgressForm(_errorReport))
             {
+                // This blocks until SendProgressForm closes itself, which happens only after the
+                // Finished step.
                 progressForm.ShowDialog();
             
                 if (progressForm.Failed)
@@ -260,6 +299,7 @@ namespace Sollaza.ErrorReporting.Forms
         {
             string caption = AssemblyInformation.Title;
             string subject = string.Format("My recent error report ({0})", reportID);
+            // The report ID goes into the support page's subject field.
             // EscapeDataString percent-encodes the spaces and parentheses so the whole subject
             // stays one query value.
             string ticketUrl = string.Format("http://support.vendor.example/anonymous_requests/new?ticket[subject]={0}", Uri.EscapeDataString(subject));
@@ -283,9 +323,15 @@ namespace Sollaza.ErrorReporting.Forms
         /// </summary>
         private static void taskDialog_HyperlinkClick(object sender, Sollaza.Controls.TaskDialogHyperlinkClickEventArgs e)
         {
+            // The link opens through the shell, so the user's default handler deals with it.
             System.Diagnostics.Process.Start(e.HRef);
         }
 
+        /// <summary>
+        /// Handles the Click event of the saveReportButton control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void saveReportButton_Click(object sender, EventArgs e)
         {
             saveReportButton.Enabled = false;
@@ -293,7 +339,9 @@ namespace Sollaza.ErrorReporting.Forms
 
             // The time is read once so every field comes from the same moment. Fields are
             // zero-padded, e.g. month 3 becomes 03, and hyphens separate the time parts because
-            // colons are not allowed in file names.
+            // colons are not allowed in file names. Seconds are the finest unit, so two saves
+            // within one second get the same name.
+            // Prepare filename
             DateTime now = DateTime.Now;
 
             string fileName;
@@ -334,7 +382,8 @@ namespace Sollaza.ErrorReporting.Forms
         }
 
         /// <summary>
-        /// Shows the saved file's name without its extension.
+        /// Shows the saved file's name without its extension: the resource's {0} receives the file
+        /// name without the .saencryptedreport extension.
         /// </summary>
         private void ShowSaveSuccess(string filePath)
         {
@@ -350,74 +399,6 @@ namespace Sollaza.ErrorReporting.Forms
                          };
             dialog.HyperlinkClick += taskDialog_HyperlinkClick;
             dialog.Show(this);
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        private void InitializeComponent()
-        {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(ReportExceptionForm));
-            contentPanel = new Panel();
-            contentLabel = new Label();
-            mainInstructionLabel = new Label();
-            assemblyIconPictureBox = new PictureBox();
-            sendReportButton = new Button();
-            cancelButton = new Button();
-            saveReportButton = new Button();
-            contentPanel.SuspendLayout();
-            ((ISupportInitialize)assemblyIconPictureBox).BeginInit();
-            SuspendLayout();
-            contentPanel.BackColor = SystemColors.Window;
-            contentPanel.Controls.Add(contentLabel);
-            contentPanel.Controls.Add(mainInstructionLabel);
-            contentPanel.Controls.Add(assemblyIconPictureBox);
-            resources.ApplyResources(contentPanel, "contentPanel");
-            contentPanel.Name = "contentPanel";
-            contentPanel.Paint += contentPanel_Paint;
-            resources.ApplyResources(contentLabel, "contentLabel");
-            contentLabel.Name = "contentLabel";
-            resources.ApplyResources(mainInstructionLabel, "mainInstructionLabel");
-            mainInstructionLabel.Name = "mainInstructionLabel";
-            resources.ApplyResources(assemblyIconPictureBox, "assemblyIconPictureBox");
-            assemblyIconPictureBox.Name = "assemblyIconPictureBox";
-            assemblyIconPictureBox.TabStop = false;
-            resources.ApplyResources(sendReportButton, "sendReportButton");
-            sendReportButton.Name = "sendReportButton";
-            sendReportButton.UseVisualStyleBackColor = true;
-            sendReportButton.Click += sendReportButton_Click;
-            resources.ApplyResources(cancelButton, "cancelButton");
-            cancelButton.DialogResult = DialogResult.Cancel;
-            cancelButton.Name = "cancelButton";
-            cancelButton.UseVisualStyleBackColor = true;
-            resources.ApplyResources(saveReportButton, "saveReportButton");
-            saveReportButton.Name = "saveReportButton";
-            saveReportButton.UseVisualStyleBackColor = true;
-            saveReportButton.Click += saveReportButton_Click;
-            AcceptButton = sendReportButton;
-            resources.ApplyResources(this, "$this");
-            AutoScaleMode = AutoScaleMode.Font;
-            CancelButton = cancelButton;
-            Controls.Add(cancelButton);
-            Controls.Add(saveReportButton);
-            Controls.Add(sendReportButton);
-            Controls.Add(contentPanel);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            Name = "ReportExceptionForm";
-            TopMost = true;
-            Load += ReportExceptionForm_Load;
-            contentPanel.ResumeLayout(false);
-            contentPanel.PerformLayout();
-            ((ISupportInitialize)assemblyIconPictureBox).EndInit();
-            ResumeLayout(false);
         }
     }
 }

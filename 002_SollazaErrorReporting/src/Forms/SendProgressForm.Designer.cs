@@ -2,8 +2,22 @@ namespace Sollaza.ErrorReporting.Forms
 {
     partial class SendProgressForm
     {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
         private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.Panel contentPanel;
+        private System.Windows.Forms.Label mainInstructionLabel;
+        private System.Windows.Forms.PictureBox assemblyIconPictureBox;
+        private System.Windows.Forms.Button cancelButton;
+        private Sollaza.ErrorReporting.CustomControls.TaskStateControl preparingReportTaskStateControl;
+        private Sollaza.ErrorReporting.CustomControls.TaskStateControl connectingToServerTaskStateControl;
+        private Sollaza.ErrorReporting.CustomControls.TaskStateControl sendingReportTaskStateControl;
 
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -13,6 +27,12 @@ namespace Sollaza.ErrorReporting.Forms
             base.Dispose(disposing);
         }
 
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SendProgressForm));
@@ -98,12 +118,6 @@ namespace Sollaza.ErrorReporting.Forms
             this.ResumeLayout(false);
         }
 
-        private System.Windows.Forms.Panel contentPanel;
-        private System.Windows.Forms.Label mainInstructionLabel;
-        private System.Windows.Forms.PictureBox assemblyIconPictureBox;
-        private System.Windows.Forms.Button cancelButton;
-        private Sollaza.ErrorReporting.CustomControls.TaskStateControl preparingReportTaskStateControl;
-        private Sollaza.ErrorReporting.CustomControls.TaskStateControl connectingToServerTaskStateControl;
-        private Sollaza.ErrorReporting.CustomControls.TaskStateControl sendingReportTaskStateControl;
+        #endregion
     }
 }

@@ -7,27 +7,48 @@ using System.Threading;
 
 namespace Sollaza.ErrorReporting.Forms
 {
+    /// <summary>
+    /// This form is displayed while an error report is being sent; it gradually updates itself
+    /// as the send progresses, by checking the reportStep parameter of SendReportEventArgs.
+    /// </summary>
     public partial class SendProgressForm : Form
     {
         internal string ReportID { get; private set; }
         internal string ErrorMessage { get; private set; }
         internal bool Failed { get; private set; }
+        /// <summary>
+        /// Only the Finished step sets this. Until then FormClosing cancels every close, including
+        /// the Cancel button and the window's close box.
+        /// </summary>
         private bool _sendComplete;
         private readonly IErrorReport _errorReport;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SendProgressForm"/> class.
+        /// </summary>
         public SendProgressForm()
         {
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SendProgressForm"/> class.
+        /// </summary>
+        /// <param name="reportingService">The reporting service.</param>
         public SendProgressForm(IErrorReport reportingService)
             : this()
         {
             _errorReport = reportingService;
         }
 
+        /// <summary>
+        /// Handles the Load event of the SendProgressForm control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void SendProgressForm_Load(object sender, EventArgs e)
         {
+            // Update the diagnostics message if SubmitDiagnostics was clicked
             if (_errorReport.Exception is SubmitDiagnosticsException)
             {
                 mainInstructionLabel.Text = Resources.SendingDiagnosticsMainInstruction;
@@ -42,6 +63,11 @@ namespace Sollaza.ErrorReporting.Forms
             thread.Start();
         }
 
+        /// <summary>
+        /// Handles the FormClosing event of the SendProgressForm control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.Windows.Forms.FormClosingEventArgs"/> instance containing the event data.</param>
         private void SendProgressForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (!_sendComplete)
@@ -51,8 +77,18 @@ namespace Sollaza.ErrorReporting.Forms
             }
         }
 
+        /// <summary>
+        /// Updates the reporting form based on which step in the report process has occured
+        /// </summary>
+        /// <param name="reportStep">
+        /// The step that the report process has reached
+        /// </param>
+        /// <exception cref="System.ArgumentException">
+        /// Thrown if the reportStep parameter is not a valid value from the ReportStep enum
+        /// </exception>
         private void SendStateChanged(ReportStep reportStep)
         {
+            // we need to check whether we're on the correct thread to modify UI controls
             if (InvokeRequired)
             {
                 // BeginInvoke queues the update on the UI thread so the worker never blocks
@@ -64,6 +100,8 @@ namespace Sollaza.ErrorReporting.Forms
             }
             else
             {
+                // Each step sets all three rows, so a skipped or repeated step still leaves a
+                // consistent display.
                 switch (reportStep)
                 {
                     case ReportStep.PreparingReport:
@@ -87,6 +125,8 @@ namespace Sollaza.ErrorReporting.Forms
                         this.Close();
                         break;
                     default:
+                        // An unknown step throws on the UI thread, since this point is reached after
+                        // marshalling.
                         throw new ArgumentException();
                 }
             }
@@ -100,7 +140,8 @@ namespace Sollaza.ErrorReporting.Forms
                 {
                     try
                     {
-                        // Subscribing before Send means no step event is missed.
+                        // Subscribing before Send means no step event is missed. The handler
+                        // runs on whichever thread raises the event.
                         _errorReport.OnReportStep += new EventHandler<SendReportEventArgs>(_errorReport_OnReportStep);
                         _errorReport.Send();
                     }
@@ -114,6 +155,8 @@ namespace Sollaza.ErrorReporting.Forms
             }
             catch (Exception ex)
             {
+                // These are set after any values from step events, so an exception always leaves
+                // Failed true with the exception's message.
                 Failed = true;
                 ErrorMessage = ex.Message;
                 SendStateChanged(ReportStep.Finished);
