@@ -125,7 +125,10 @@ namespace Sollaza.ErrorReporting
             {
                 // Only request submitting the diagnostics when no exception
                 // is currently being raised by the application.
-                var noExceptionWasRaised = Marshal.GetExceptionCode() == 0;
+                // A runtime that can't tell (Mono throws PlatformNotSupportedException) takes the
+                // normal exit.
+                var noExceptionWasRaised = true;
+                try { noExceptionWasRaised = Marshal.GetExceptionCode() == 0; } catch (NotSupportedException) { }
 
                 // A nonzero exception code means an exception is already propagating, for example
                 // when Dispose runs during unwinding. Throwing here would replace that exception,
