@@ -96,7 +96,7 @@ namespace Sollaza.ErrorReporting
             // add date/time to each line for easier troubleshooting
             lineToWrite.Append(DateTime.Now.ToString("O"));
 
-            // Columns are tab-separated: time, Namespace.Class.Method, process id, thread.
+            // Columns are tab-separated: time, Namespace.Class.Method, process id, thread, message.
             if (showLogPreamble)
             {
                 // format the namespace, class and method name
@@ -137,6 +137,7 @@ namespace Sollaza.ErrorReporting
             }
 
             // append the message and flush the line
+            lineToWrite.Append("\t");
             lineToWrite.Append(_lineBuilder.ToString());
             _textWriter.WriteLine(lineToWrite.ToString());
             // Clearing after the write makes the buffered Write text part of exactly one line.
