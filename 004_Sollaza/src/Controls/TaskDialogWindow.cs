@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Sollaza.Controls
@@ -22,6 +23,7 @@ namespace Sollaza.Controls
         readonly TaskDialog _dialog;
         readonly Dictionary<int, Button> _buttons = new Dictionary<int, Button>();
         readonly ProgressBar _progressBar;
+        readonly Thread _thread = Thread.CurrentThread;
 
         /// <summary>
         /// The id of the button that ended the dialog; 0 while it is open.
@@ -210,10 +212,12 @@ namespace Sollaza.Controls
             if (!IsHandleCreated)
                 return;
 
-            if (InvokeRequired)
-                Invoke(action);
-            else
+            // Mono's InvokeRequired is false until the window has loaded, so the window's own
+            // thread is compared, and the call is always queued to it.
+            if (Thread.CurrentThread == _thread)
                 action();
+            else
+                EndInvoke(BeginInvoke(action));
         }
 
         /// <summary>
