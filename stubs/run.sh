@@ -1,16 +1,14 @@
 #!/usr/bin/env bash
-# Starts the check-for-updates program (001) on this host with its stand-ins: builds the Windows
-# DLL stand-ins (and the program, if it isn't built), starts the feed stand-in if it isn't
-# running, and runs the program with mono.
+# Runs a command (a program of this project, with mono) on this host with the stand-ins: builds
+# the Windows DLL stand-ins if needed, starts the feed stand-in if it isn't running, and points
+# the program at them.
 # Settings: MSI_PRODUCTS (installed products file, default win32/products.txt), WININET_OFFLINE=1
 # (Windows' "work offline"), FEEDS_PORT (the feed stand-in's port, default 8765).
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 port=${FEEDS_PORT:-8765}
-exe="$here/../001_SollazaDiskAwareCheckForUpdates/bin/Debug/net48/Sollaza.DiskAware.CheckForUpdates.exe"
 
 make -s -C "$here/win32"
-[ -f "$exe" ] || dotnet build "$here/../001_SollazaDiskAwareCheckForUpdates" -nologo -v q
 if ! (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then
   python3 "$here/feeds/server.py" "$port" >/dev/null 2>&1 &
   until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.1; done
@@ -19,4 +17,4 @@ fi
 export LD_LIBRARY_PATH="$here/win32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 export MSI_PRODUCTS="${MSI_PRODUCTS:-$here/win32/products.txt}"
 export http_proxy="http://127.0.0.1:$port"
-exec mono "$exe" "$@"
+exec "$@"
