@@ -1,0 +1,79 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using Xunit;
+
+namespace Sollaza.Tests
+{
+    /// <summary>
+    /// The check-for-updates program (001), started through its entry point with the stand-ins.
+    /// </summary>
+    [Collection("Host")]
+    public class CheckForUpdatesTests
+    {
+        static readonly MethodInfo Main = typeof(DiskAware.CheckForUpdates.Properties.Resources).Assembly.EntryPoint;
+        readonly HostFixture _host;
+
+        public CheckForUpdatesTests(HostFixture host)
+        {
+            _host = host;
+        }
+
+        static Thread StartProgram()
+        {
+            // Each start is a new process of the program, which begins uncancelled.
+            Main.DeclaringType.GetField("_cancelled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            return Ui.Start(() => Main.Invoke(null, null));
+        }
+
+        [Fact]
+        public void NewerReleaseShowsNewVersionWithTheFeedsTitle()
+        {
+            Thread program = StartProgram();
+
+            var dialog = Ui.WaitFor("A new version is available.");
+            Assert.Contains("Sollaza DiskAware 3.1", Ui.Text(dialog));
+            Ui.Click(dialog, "Cancel");
+            Ui.Ends(program);
+        }
+
+        [Theory]
+        [InlineData("3.1.40", "No updates available.")]
+        [InlineData(null, "There was an error")]
+        public void NoNewerReleaseOrNoInstalledProductEndsInItsDialog(string installedVersion, string expected)
+        {
+            Environment.SetEnvironmentVariable("MSI_PRODUCTS", _host.WriteProducts(installedVersion));
+            try
+            {
+                Thread program = StartProgram();
+                Ui.Click(Ui.WaitFor(expected), "OK");
+                Ui.Ends(program);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MSI_PRODUCTS", _host.Products);
+            }
+        }
+
+        [Fact]
+        public void OfflineAsksToCheckTheConnectionAndRetryChecksAgain()
+        {
+            Environment.SetEnvironmentVariable("WININET_OFFLINE", "1");
+            try
+            {
+                StartProgram();
+                var dialog = Ui.WaitFor("Check your internet connection.");
+                Ui.Click(dialog, "Retry");
+
+                // Still offline, so the second check asks again.
+                var again = Ui.WaitFor("Check your internet connection.", dialog);
+                Ui.Click(again, "Cancel");
+                Ui.Until(() => Ui.Text(again) == "", "the dialog to close");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WININET_OFFLINE", null);
+            }
+        }
+    }
+}
