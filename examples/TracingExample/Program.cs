@@ -22,7 +22,7 @@ namespace TracingExample
             }
             listener.Close();
 
-            Console.WriteLine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Sollaza\\Tracing\\Logs", args[1]));
+            Console.WriteLine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Sollaza", "Tracing", "Logs", args[1]));
         }
     }
 }
