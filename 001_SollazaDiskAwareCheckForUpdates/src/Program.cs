@@ -164,11 +164,14 @@ namespace Sollaza.DiskAware.CheckForUpdates
 			{
 				Caption = Properties.Resources.GenericCaption,
 				MainInstruction = Properties.Resources.NewVersionMainInstruction,
-				Content = String.Format(e.IsFree ? Properties.Resources.NewFreeVersionContent : Properties.Resources.NewPaidVersionContent, e.UpdateProductDisplayName),
+				Content = String.Format(e.IsFree ? Properties.Resources.NewFreeVersionContent : Properties.Resources.NewPaidVersionContent, e.UpdateUrl),
 				CommonButtons = TaskDialog.CommonButtonTypes.Cancel,
 				CommonIcon = TaskDialog.CommonIconTypes.Information,
-				AllowDialogCancellation = true
+				AllowDialogCancellation = true,
+				EnableHyperlinks = true
 			};
+
+			dialog.HyperlinkClick += new EventHandler<TaskDialogHyperlinkClickEventArgs>(dialog_HyperlinkClick);
 
 			dialog.CustomButtons.Add(DialogResult.Yes, Properties.Resources.MoreInformationButton);
 
@@ -182,6 +185,12 @@ namespace Sollaza.DiskAware.CheckForUpdates
 
 			// Cancel to terminate.
 			_taskDialogWindow.ClickButton(DialogResult.Cancel);
+		}
+
+		static void dialog_HyperlinkClick(object sender, TaskDialogHyperlinkClickEventArgs e)
+		{
+			// Opens the link with the shell's default handler, as the More information button does.
+			System.Diagnostics.Process.Start(e.HRef);
 		}
 	}
 }

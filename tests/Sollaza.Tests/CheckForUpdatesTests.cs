@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Sollaza.Tests
@@ -27,12 +29,14 @@ namespace Sollaza.Tests
         }
 
         [Fact]
-        public void NewerReleaseShowsNewVersionWithTheFeedsTitle()
+        public void NewerReleaseShowsNewVersionWithALinkToTheFeedsLink()
         {
             Thread program = StartProgram();
 
             var dialog = Ui.WaitFor("A new version is available.");
-            Assert.Contains("Sollaza DiskAware 3.1", Ui.Text(dialog));
+            Assert.DoesNotContain("<A", Ui.Text(dialog));
+            string link = Ui.Invoke(dialog, () => (string)Ui.Controls(dialog).OfType<LinkLabel>().Single().Links[0].LinkData);
+            Assert.Equal("http://www.vendor.example/diskaware/3.1", link);
             Ui.Click(dialog, "Cancel");
             Ui.Ends(program);
         }
