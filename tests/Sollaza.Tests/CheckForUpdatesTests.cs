@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 
 namespace Sollaza.Tests
@@ -35,7 +33,7 @@ namespace Sollaza.Tests
 
             var dialog = Ui.WaitFor("A new version is available.");
             Assert.DoesNotContain("<A", Ui.Text(dialog));
-            string link = Ui.Invoke(dialog, () => (string)Ui.Controls(dialog).OfType<LinkLabel>().Single().Links[0].LinkData);
+            string link = Ui.Link(dialog);
             Assert.Equal("http://www.vendor.example/diskaware/3.1", link);
             Ui.Click(dialog, "Cancel");
             Ui.Ends(program);

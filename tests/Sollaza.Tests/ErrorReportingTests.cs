@@ -72,7 +72,7 @@ namespace Sollaza.Tests
 
             var dialog = Report(report, "Send report", "Error report sent", out Thread thread);
 
-            string link = Ui.Invoke(dialog, () => (string)Ui.Controls(dialog).OfType<LinkLabel>().Single().Links[0].LinkData);
+            string link = Ui.Link(dialog);
             Assert.Contains(report.ReportID, link);
             Ui.Click(dialog, "Close");
             Ui.Ends(thread);

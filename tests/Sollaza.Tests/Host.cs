@@ -155,6 +155,14 @@ namespace Sollaza.Tests
             }
         }
 
+        /// <summary>
+        /// The target of the one link that the window shows.
+        /// </summary>
+        public static string Link(Form form)
+        {
+            return Invoke(form, () => (string)Controls(form).OfType<LinkLabel>().Single().Links[0].LinkData);
+        }
+
         public static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
         {
             return new[] { parent }.Concat(parent.Controls.Cast<Control>().SelectMany(Controls));
