@@ -135,9 +135,16 @@ namespace Sollaza.Tests
             return found;
         }
 
+        /// <summary>
+        /// Runs the function on the control's thread. A window whose thread ends before it runs
+        /// the call never answers: that throws TimeoutException instead of waiting for ever.
+        /// </summary>
         public static T Invoke<T>(Control control, Func<T> function)
         {
-            return (T)control.Invoke(function);
+            IAsyncResult result = control.BeginInvoke(function);
+            if (!result.AsyncWaitHandle.WaitOne(5000))
+                throw new TimeoutException("The window's thread did not answer");
+            return (T)control.EndInvoke(result);
         }
 
         /// <summary>
@@ -149,7 +156,7 @@ namespace Sollaza.Tests
             {
                 return Invoke(form, () => form.Visible ? string.Join("\n", Controls(form).Where(c => c.Visible).Select(c => c.Text)) : "");
             }
-            catch (Exception e) when (e is ObjectDisposedException || e is InvalidOperationException)
+            catch (Exception e) when (e is ObjectDisposedException || e is InvalidOperationException || e is TimeoutException)
             {
                 return "";
             }
