@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 
@@ -42,9 +44,30 @@ namespace Sollaza.Tests
             {
                 watcher.ProductUpdateAvailable += (sender, e) => found.Add(e);
                 watcher.StartAsync();
-                Ui.Until(() => Registry.LocalMachine.OpenSubKey(Schedule) != null && Read("NextCheckTime") > start.AddDays(6), "the check");
+                Ui.Until(() => StoredNextCheckTime() > start.AddDays(6), "the check");
             }
             return found;
+        }
+
+        /// <summary>
+        /// NextCheckTime as Mono's registry file holds it; MinValue while it is missing or being
+        /// written. When one of two open handles on a key closes, Mono drops the key's values for
+        /// the other one too, so the test opens no handle while the watcher's thread uses one.
+        /// </summary>
+        static DateTime StoredNextCheckTime()
+        {
+            string values = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", Schedule.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+            try
+            {
+                var document = new XmlDocument();
+                document.Load(values);
+                XmlNode value = document.SelectSingleNode("/values/value[@name='NextCheckTime']");
+                return value == null ? DateTime.MinValue : DateTime.Parse(value.InnerText);
+            }
+            catch (Exception e) when (e is IOException || e is XmlException)
+            {
+                return DateTime.MinValue;
+            }
         }
 
         static void AssertDaysAhead(double days, DateTime time)
