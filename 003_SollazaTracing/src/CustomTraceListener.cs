@@ -84,6 +84,7 @@ namespace Sollaza.Tracing
                 {
                     _writer.Flush();
                     _writer.Close();
+                    _writer = null;
                 }
             }
             
@@ -155,8 +156,8 @@ namespace Sollaza.Tracing
 
             logFileName = Path.Combine(logFileDirectory, logFileName);
 
-            // Only opened on first write, so settings set before then take effect; nothing here
-            // clears the writer after Close, so a write after Close goes to the closed writer.
+            // Only opened on first write, so settings set before then take effect; Close clears
+            // the writer, so a write after Close opens a file again.
             _writer = new StreamWriter(logFileName);
             // Every write reaches the file at once, so nothing is lost if the process ends without
             // Close.

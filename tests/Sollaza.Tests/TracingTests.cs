@@ -48,6 +48,26 @@ namespace Sollaza.Tests
         }
 
         [Fact]
+        public void AWriteAfterCloseOpensTheNextFile()
+        {
+            var listener = new CustomTraceListener { FileNamePrefix = "test", FileLocation = _location };
+            Trace.Listeners.Add(listener);
+            try
+            {
+                Trace.WriteLine("before close");
+                listener.Close();
+                Trace.WriteLine("after close");
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                listener.Close();
+            }
+
+            Assert.Contains("after close", File.ReadAllText(Path.Combine(Folder, "test.1.log")));
+        }
+
+        [Fact]
         public void EachListenerTakesTheNextFileAndAtTenTheOldestIsReused()
         {
             Log("first");
