@@ -111,11 +111,25 @@ namespace Sollaza.Tests
                 Assert.Contains(Path.GetFileNameWithoutExtension(report.SavedTo), Ui.Text(dialog));
                 Ui.Click(dialog, "Close");
                 Ui.Ends(thread);
+
+                // With no Desktop folder the save fails, and the dialog says so.
+                Directory.Delete(_host.Desktop, true);
+                dialog = Report(new TestReport(), "Save report", "The error report could not be saved", out thread);
+                Assert.Contains("Could not find", Ui.Text(dialog));
+                Ui.Click(dialog, "Close");
+                Ui.Ends(thread);
             }
             finally
             {
+                Directory.CreateDirectory(_host.Desktop);
                 Registry.LocalMachine.DeleteSubKeyTree(@"Software\Sollaza\Common\ErrorReporting");
             }
+        }
+
+        [Fact]
+        public void ProgressWindowsWithNoReportCloseThemselves()
+        {
+            Ui.Ends(Ui.Start(() => new SaveProgressForm().ShowDialog()));
         }
 
         [Fact]

@@ -264,7 +264,7 @@ namespace Sollaza.ErrorReporting.Forms
             
                 if (progressForm.Failed)
                 {
-                    ShowSendFailure(progressForm.ErrorMessage);
+                    ShowFailure(Resources.ErrorSendingReport, progressForm.ErrorMessage);
                 }
                 else
                 {
@@ -278,10 +278,9 @@ namespace Sollaza.ErrorReporting.Forms
             Close();
         }
 
-        private void ShowSendFailure(string errorMessage)
+        private void ShowFailure(string mainInstruction, string errorMessage)
         {
             string caption = AssemblyInformation.Title;
-            string mainInstruction = Resources.ErrorSendingReport;
             string content = errorMessage;
             
             new Sollaza.Controls.TaskDialog
@@ -375,7 +374,15 @@ namespace Sollaza.ErrorReporting.Forms
             {
                 // ShowDialog returns only after the worker thread has closed the progress window.
                 progressForm.ShowDialog();
-                ShowSaveSuccess(filePath);
+
+                if (progressForm.Failed)
+                {
+                    ShowFailure(Resources.ErrorSavingReport, progressForm.ErrorMessage);
+                }
+                else
+                {
+                    ShowSaveSuccess(filePath);
+                }
             }
             
             Close();

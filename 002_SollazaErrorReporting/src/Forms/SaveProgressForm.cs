@@ -14,6 +14,8 @@ namespace Sollaza.ErrorReporting.Forms
     /// </summary>
     public class SaveProgressForm : Form
     {
+        internal string ErrorMessage { get; private set; }
+        internal bool Failed { get; private set; }
         private bool _saveComplete;
         private readonly IErrorReport _errorReport;
         private readonly string _outputFilePath;
@@ -38,7 +40,7 @@ namespace Sollaza.ErrorReporting.Forms
 
         private void SaveProgressForm_Load(object sender, EventArgs e)
         {
-            if (_errorReport.Exception is SubmitDiagnosticsException)
+            if (_errorReport != null && _errorReport.Exception is SubmitDiagnosticsException)
             {
                 mainInstructionLabel.Text = Resources.SavingDiagnosticsMainInstruction;
             }
@@ -73,12 +75,19 @@ namespace Sollaza.ErrorReporting.Forms
                 // block.
                 if (_errorReport != null)
                 {
-                    _errorReport.Save(_outputFilePath);
+                    Failed = !_errorReport.Save(_outputFilePath);
                 }
+            }
+            catch (Exception ex)
+            {
+                // A failed save is recorded for the caller instead of ending the process.
+                Failed = true;
+                ErrorMessage = ex.Message;
             }
             finally
             {
-                // Runs in finally so the window closes even when Save throws.
+                // Runs in finally so the window closes even when Save throws, after the failure
+                // has been recorded.
                 OnThreadComplete();
             }
         }

@@ -87,6 +87,15 @@ namespace Sollaza.ErrorReporting.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        internal static string ErrorSavingReport {
+            get {
+                return ResourceManager.GetString("ErrorSavingReport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         internal static string ErrorSendingReport {
             get {
                 return ResourceManager.GetString("ErrorSendingReport", resourceCulture);
