@@ -32,6 +32,7 @@ namespace Sollaza.Tests
         {
             public string ReportID;
             public string SendError;
+            public bool SendThrows;
             public string SavedTo;
 
             public Exception Exception { get; } = new InvalidOperationException("The disk is full");
@@ -42,6 +43,8 @@ namespace Sollaza.Tests
             {
                 foreach (var step in new[] { ReportStep.PreparingReport, ReportStep.ConnectingToServer, ReportStep.Transfering })
                     OnReportStep(this, new SendReportEventArgs(step, null, null, false));
+                if (SendThrows)
+                    throw new IOException(SendError);
                 OnReportStep(this, new SendReportEventArgs(ReportStep.Finished, ReportID, SendError, SendError != null));
                 return SendError == null;
             }
@@ -78,10 +81,12 @@ namespace Sollaza.Tests
             Ui.Ends(thread);
         }
 
-        [Fact]
-        public void FailedSendEndsInFailureWithItsMessage()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedSendEndsInFailureWithItsMessage(bool sendThrows)
         {
-            var report = new TestReport { SendError = "The report server refused the report" };
+            var report = new TestReport { SendError = "The report server refused the report", SendThrows = sendThrows };
 
             var dialog = Report(report, "Send report", "The error report could not be sent", out Thread thread);
 
@@ -129,6 +134,7 @@ namespace Sollaza.Tests
         [Fact]
         public void ProgressWindowsWithNoReportCloseThemselves()
         {
+            Ui.Ends(Ui.Start(() => new SendProgressForm().ShowDialog()));
             Ui.Ends(Ui.Start(() => new SaveProgressForm().ShowDialog()));
         }
 

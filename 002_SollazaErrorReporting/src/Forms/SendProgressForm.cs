@@ -49,7 +49,7 @@ namespace Sollaza.ErrorReporting.Forms
         private void SendProgressForm_Load(object sender, EventArgs e)
         {
             // Update the diagnostics message if SubmitDiagnostics was clicked
-            if (_errorReport.Exception is SubmitDiagnosticsException)
+            if (_errorReport != null && _errorReport.Exception is SubmitDiagnosticsException)
             {
                 mainInstructionLabel.Text = Resources.SendingDiagnosticsMainInstruction;
             }
@@ -138,19 +138,10 @@ namespace Sollaza.ErrorReporting.Forms
             {
                 if (_errorReport != null)
                 {
-                    try
-                    {
-                        // Subscribing before Send means no step event is missed. The handler
-                        // runs on whichever thread raises the event.
-                        _errorReport.OnReportStep += new EventHandler<SendReportEventArgs>(_errorReport_OnReportStep);
-                        _errorReport.Send();
-                    }
-                    finally
-                    {
-                        // Finished is posted whether Send returns or throws; when it throws, the
-                        // outer catch records the failure and posts Finished again.
-                        SendStateChanged(ReportStep.Finished);
-                    }
+                    // Subscribing before Send means no step event is missed. The handler
+                    // runs on whichever thread raises the event.
+                    _errorReport.OnReportStep += new EventHandler<SendReportEventArgs>(_errorReport_OnReportStep);
+                    _errorReport.Send();
                 }
             }
             catch (Exception ex)
@@ -159,6 +150,11 @@ namespace Sollaza.ErrorReporting.Forms
                 // Failed true with the exception's message.
                 Failed = true;
                 ErrorMessage = ex.Message;
+            }
+            finally
+            {
+                // This posts Finished once, whether Send returns or throws, and only after the catch
+                // has recorded a failure, so the caller never reads a failed send as sent.
                 SendStateChanged(ReportStep.Finished);
             }
         }
