@@ -117,6 +117,7 @@ namespace Sollaza.ErrorReporting
                 // delete a file that Attachments now owns and deletes itself.
                 _traceListener.Flush();
                 Attachments.AddAndDeleteWhenDone("Trace log", _traceListener.DetachFile());
+                Trace.Listeners.Remove(_traceListener);
                 _traceListener.Dispose();
                 _traceListener = null;
             }
