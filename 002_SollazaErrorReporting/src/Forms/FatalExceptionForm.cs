@@ -66,10 +66,11 @@ namespace Sollaza.ErrorReporting.Forms
             // not overlap.
             contentLabel.Top += mainInstructionHeightDelta;
 
+            // Measured after the move, so this already holds the main instruction's growth too.
             int contentBottom = contentLabel.Bottom;
             int contentHeightDelta = contentBottom - originalContentBottom;
 
-            int windowResizeHeightDelta = mainInstructionHeightDelta + contentHeightDelta;
+            int windowResizeHeightDelta = contentHeightDelta;
             contentPanel.Height += windowResizeHeightDelta;
             Height += windowResizeHeightDelta;
 

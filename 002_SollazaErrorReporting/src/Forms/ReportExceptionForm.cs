@@ -200,12 +200,12 @@ namespace Sollaza.ErrorReporting.Forms
 
             // This is measured after the move above, so it includes mainInstructionHeightDelta
             // as well as the content label's own growth. Example: main grows 15 and content 30,
-            // giving 45 here, a total of 60, and the form moving up 30.
+            // giving 45 here, which is the whole growth, and the form moving up 22.
             int contentBottom = contentLabel.Bottom;
             int contentHeightDelta = contentBottom - originalContentBottom;
 
             // adjust the panel and form by the increase in the two string labels
-            int windowResizeHeightDelta = mainInstructionHeightDelta + contentHeightDelta;
+            int windowResizeHeightDelta = contentHeightDelta;
             contentPanel.Height += windowResizeHeightDelta;
             Height += windowResizeHeightDelta;
 
