@@ -73,8 +73,6 @@ namespace Sollaza.DiskAware.CheckForUpdates
 					}
 					catch (NoInternetConnectionException)
 					{
-						_taskDialogWindow.ClickButton(DialogResult.Cancel);
-						
 						// No internet connection. Let the user know.
 						TaskDialog dialog = new TaskDialog
 						{
@@ -87,10 +85,15 @@ namespace Sollaza.DiskAware.CheckForUpdates
 						};
 
 						// 4 is the value of DialogResult.Retry, so only the Retry button repeats
-						// the check. Cancel or closing the dialog ends the loop.
+						// the check. Cancel or closing the dialog ends the loop. The progress dialog
+						// stays open for a retry's result, and a cancel is only the user's own.
 						if (dialog.Show().SelectedButtonID == 4)
 						{
 							retry = true;
+						}
+						else
+						{
+							_taskDialogWindow.ClickButton(DialogResult.Cancel);
 						}
 					}
 					catch (Exception ex)

@@ -58,12 +58,12 @@ namespace Sollaza.Tests
         }
 
         [Fact]
-        public void OfflineAsksToCheckTheConnectionAndRetryChecksAgain()
+        public void OfflineAsksToCheckTheConnectionAndRetryChecksAgainAndShowsTheResult()
         {
             Environment.SetEnvironmentVariable("WININET_OFFLINE", "1");
             try
             {
-                StartProgram();
+                Thread first = StartProgram();
                 var dialog = Ui.WaitFor("Check your internet connection.");
                 Ui.Click(dialog, "Retry");
 
@@ -71,6 +71,15 @@ namespace Sollaza.Tests
                 var again = Ui.WaitFor("Check your internet connection.", dialog);
                 Ui.Click(again, "Cancel");
                 Ui.Until(() => Ui.Text(again) == "", "the dialog to close");
+                Ui.Ends(first);
+
+                // Back online, Retry shows what the check found.
+                Thread program = StartProgram();
+                var offline = Ui.WaitFor("Check your internet connection.");
+                Environment.SetEnvironmentVariable("WININET_OFFLINE", null);
+                Ui.Click(offline, "Retry");
+                Ui.Click(Ui.WaitFor("A new version is available."), "Cancel");
+                Ui.Ends(program);
             }
             finally
             {
