@@ -195,6 +195,8 @@ namespace Sollaza
             }
 
             ProductInformation info = ProductInformation.FromUpgradeCode(_productUpgradeCode);
+            if (info == null)
+                throw new InvalidOperationException(string.Format("The product with the upgrade code {0} is not installed.", _productUpgradeCode.ToString("B").ToUpper()));
 
             /*
              * Feed format is as follows:

@@ -41,7 +41,7 @@ namespace Sollaza.Tests
 
         [Theory]
         [InlineData("3.1.40", "No updates available.")]
-        [InlineData(null, "There was an error")]
+        [InlineData(null, "There was an error\nThe product with the upgrade code {194AA4CE-5A97-47B4-98EA-5A6901144BEC} is not installed.")]
         public void NoNewerReleaseOrNoInstalledProductEndsInItsDialog(string installedVersion, string expected)
         {
             Environment.SetEnvironmentVariable("MSI_PRODUCTS", _host.WriteProducts(installedVersion));
