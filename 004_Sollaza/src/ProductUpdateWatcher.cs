@@ -212,8 +212,8 @@ namespace Sollaza
              */
             string[] urls =
                 {
-                        "http://feeds.example/products/paidupdates?msiUpgradeCode={0}&productVersion={1}&productLanguage={2}",
-                        "http://feeds.example/products/freeupdates?msiUpgradeCode={0}&productVersion={1}&productLanguage={2}",
+                        "https://feeds.example/products/paidupdates?msiUpgradeCode={0}&productVersion={1}&productLanguage={2}",
+                        "https://feeds.example/products/freeupdates?msiUpgradeCode={0}&productVersion={1}&productLanguage={2}",
                     };
 
             for (int i = 0; i < urls.Length; i++)

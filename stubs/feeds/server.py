@@ -2,14 +2,17 @@
 """Stand-in for the update feed server at feeds.example that ProductUpdateWatcher reads.
 
 GET /products/paidupdates and /products/freeupdates?msiUpgradeCode=&productVersion=&productLanguage=
-answer with RSS holding the newest release in that feed, for that upgrade code and language, whose
-version is above productVersion, or a channel with no item. Releases come from releases.txt beside
-this file (or the file named by FEEDS_RELEASES). The program reaches it as an HTTP proxy
-(http_proxy=http://127.0.0.1:PORT), so request lines carry the absolute URL.
+answer, over https alone, with RSS holding the newest release in that feed, for that upgrade code
+and language, whose version is above productVersion, or a channel with no item. Releases come from
+releases.txt beside this file (or the file named by FEEDS_RELEASES). The program reaches it as an HTTP proxy
+(http_proxy=http://127.0.0.1:PORT): an https request comes as CONNECT feeds.example:443, and the
+tunnel then carries TLS with the self-signed certificate feeds.example.pem beside this file, which
+the client must trust (stubs/run.sh adds it to Mono's trust store).
 
 Usage: server.py [port]   (default 8765)
 """
 import os
+import ssl
 import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
@@ -40,7 +43,21 @@ def newest_release(feed, upgrade_code, version, language):
 
 
 class FeedHandler(BaseHTTPRequestHandler):
+    def do_CONNECT(self):
+        # The requests that follow in the tunnel are read from the TLS connection.
+        self.send_response(200, "Connection established")
+        self.end_headers()
+        context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+        context.load_cert_chain(os.path.join(HERE, "feeds.example.pem"), os.path.join(HERE, "feeds.example.key"))
+        self.connection = context.wrap_socket(self.connection, server_side=True)
+        self.rfile = self.connection.makefile("rb")
+        self.wfile = self.connection.makefile("wb", buffering=0)
+        self.close_connection = False
+
     def do_GET(self):
+        if not isinstance(self.connection, ssl.SSLSocket):
+            self.send_error(403, "The feeds are served over https alone")
+            return
         url = urlsplit(self.path)
         feed = FEEDS.get(url.path)
         query = {k: v[0] for k, v in parse_qs(url.query).items()}

@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -54,6 +56,10 @@ namespace Sollaza.Tests
             start.EnvironmentVariables["FEEDS_RELEASES"] = releases;
             _feeds = Process.Start(start);
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            // The stand-in answers https with its own certificate, which the tests trust as stubs/run.sh does.
+            string feedsCertificate = new X509Certificate2(Path.Combine(root, "stubs", "feeds", "feeds.example.pem")).GetCertHashString();
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || certificate.GetCertHashString() == feedsCertificate;
             Ui.Until(() =>
             {
                 try { new TcpClient("127.0.0.1", port).Close(); return true; }
