@@ -65,20 +65,35 @@ namespace Sollaza
 
             int bufLen = 32;
             StringBuilder sb = new StringBuilder(bufLen);
-            if (MsiGetProductInfo(sbProductCode.ToString(), "InstalledProductName", sb, ref bufLen) == 0)
+            if (GetProductInfo(sbProductCode.ToString(), "InstalledProductName", sb, ref bufLen) == 0)
                 ProductName = sb.ToString();
 
             bufLen = 32;
-            if (MsiGetProductInfo(sbProductCode.ToString(), "VersionString", sb, ref bufLen) == 0)
+            if (GetProductInfo(sbProductCode.ToString(), "VersionString", sb, ref bufLen) == 0)
                 ProductVersion = sb.ToString();
 
             bufLen = 32;
-            if (MsiGetProductInfo(sbProductCode.ToString(), "Language", sb, ref bufLen) == 0)
+            if (GetProductInfo(sbProductCode.ToString(), "Language", sb, ref bufLen) == 0)
                 ProductLanguage = sb.ToString();
 
             bufLen = 32;
-            if (MsiGetProductInfo(sbProductCode.ToString(), "Product Icon", sb, ref bufLen) == 0)
+            if (GetProductInfo(sbProductCode.ToString(), "ProductIcon", sb, ref bufLen) == 0)
                 IconPath = sb.ToString();
+        }
+
+        /// <summary>
+        /// MsiGetProductInfo, called again with a buffer of the length it asked for when the value did not fit.
+        /// </summary>
+        static int GetProductInfo(string product, string property, StringBuilder valueBuf, ref int len)
+        {
+            int result = MsiGetProductInfo(product, property, valueBuf, ref len);
+            // ERROR_MORE_DATA: len now holds the value's length, without the terminating zero.
+            if (result == 234)
+            {
+                valueBuf.EnsureCapacity(++len);
+                result = MsiGetProductInfo(product, property, valueBuf, ref len);
+            }
+            return result;
         }
 
         #region pInvoke

@@ -2,7 +2,7 @@
  * Stand-in for Windows Installer's msi.dll, built as libmsi.so for Mono: MsiEnumRelatedProducts
  * and MsiGetProductInfo. The installed products come from the text file named by MSI_PRODUCTS,
  * one product a line, tab-separated: upgrade code, product code, InstalledProductName,
- * VersionString, Language, Product Icon. Lines starting with # are comments.
+ * VersionString, Language, ProductIcon. Lines starting with # are comments.
  * Strings: MsiEnumRelatedProducts is declared CharSet.Auto, which Mono marshals as 8-bit
  * strings; MsiGetProductInfo is declared CharSet.Unicode, marshalled as UTF-16.
  */
@@ -21,7 +21,7 @@
 #define FIELDS 6
 #define GUID_LENGTH 38
 
-static const char *const properties[] = { "InstalledProductName", "VersionString", "Language", "Product Icon" };
+static const char *const properties[] = { "InstalledProductName", "VersionString", "Language", "ProductIcon" };
 
 static FILE *open_products(void)
 {

@@ -69,14 +69,15 @@ namespace Sollaza.Tests
 
         /// <summary>
         /// A products file with DiskAware at the given version (none when null) and the product
-        /// that has paid and free releases.
+        /// that has paid and free releases. DiskAware's name is longer than the 32 characters that
+        /// the installer is first asked for.
         /// </summary>
         public string WriteProducts(string diskAwareVersion)
         {
             string path = Path.Combine(Temp, "products-" + diskAwareVersion + ".txt");
             File.WriteAllLines(path, new[]
             {
-                diskAwareVersion == null ? "" : "{" + DiskAware + "}\t{6F1E2C4A-3B2D-4E5F-8A9B-0C1D2E3F4A5B}\tSollaza DiskAware\t" + diskAwareVersion + "\t1033\t",
+                diskAwareVersion == null ? "" : "{" + DiskAware + "}\t{6F1E2C4A-3B2D-4E5F-8A9B-0C1D2E3F4A5B}\tSollaza DiskAware Professional Edition\t" + diskAwareVersion + "\t1033\t",
                 "{" + PaidAndFree + "}\t{7A2B3C4D-0000-4000-8000-000000000002}\tTest Product 1.0\t1.0\t1033\t",
             });
             return path;

@@ -82,7 +82,7 @@ namespace Sollaza.Tests
 
             var update = Assert.Single(found);
             Assert.Equal("Sollaza DiskAware 3.1", update.UpdateProductDisplayName);
-            Assert.Equal("Sollaza DiskAware", update.CurrentProductDisplayName);
+            Assert.Equal("Sollaza DiskAware Professional Edition", update.CurrentProductDisplayName);
             Assert.True(update.IsFree);
             using (var key = Registry.LocalMachine.OpenSubKey(Schedule))
                 Assert.Equal("Sollaza DiskAware 3.1", key.GetValue("LastFoundVersion"));
