@@ -79,7 +79,15 @@ namespace Sollaza
         /// </summary>
         static ProductUpdateWatcher()
         {
-            RegistrySettings.BaseKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Sollaza\Common");
+            try
+            {
+                RegistrySettings.BaseKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Sollaza\Common");
+            }
+            catch (Exception e) when (e is UnauthorizedAccessException || e is System.Security.SecurityException)
+            {
+                // a standard user may not write the machine-wide hive, so the schedule is kept per user.
+                RegistrySettings.BaseKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Sollaza\Common");
+            }
         }
 
         #region IsConnectedToInternet

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Microsoft.Win32;
 
 namespace Sollaza
@@ -43,7 +44,7 @@ namespace Sollaza
             {
                 string defaultKeyString = ((DateTime)(object)defaultValue).ToString("O");
                 string result = GetValue<string>(qualifier, valueName, defaultKeyString);
-                return (T)(object)DateTime.Parse(result);
+                return (T)(object)DateTime.Parse(result, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             }
 
             RegistryKey subKey = null;
@@ -55,7 +56,8 @@ namespace Sollaza
             }
             try
             {
-                return (T)(subKey ?? BaseKey).GetValue(valueName, defaultValue);
+                // SetValue stores types the registry has no kind for, such as bool and long, as text.
+                return (T)Convert.ChangeType((subKey ?? BaseKey).GetValue(valueName, defaultValue), typeof(T), CultureInfo.InvariantCulture);
             }
             finally
             {
