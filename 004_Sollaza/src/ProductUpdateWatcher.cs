@@ -157,6 +157,8 @@ namespace Sollaza
             {
                 _threadStopEvent.Set();
                 _thread.Join();
+                _threadStopEvent.Close();
+                _thread = null;
             }
         }
 
