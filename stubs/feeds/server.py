@@ -4,10 +4,10 @@
 GET /products/paidupdates and /products/freeupdates?msiUpgradeCode=&productVersion=&productLanguage=
 answer, over https alone, with RSS holding the newest release in that feed, for that upgrade code
 and language, whose version is above productVersion, or a channel with no item. Releases come from
-releases.txt beside this file (or the file named by FEEDS_RELEASES). The program reaches it as an HTTP proxy
-(http_proxy=http://127.0.0.1:PORT): an https request comes as CONNECT feeds.example:443, and the
-tunnel then carries TLS with the self-signed certificate feeds.example.pem beside this file, which
-the client must trust (stubs/run.sh adds it to Mono's trust store).
+releases.txt beside this file (or the file named by FEEDS_RELEASES). The program reaches it as an
+HTTP proxy (http_proxy=http://127.0.0.1:PORT): an https request comes as CONNECT feeds.example:443,
+and the tunnel then carries TLS with the self-signed certificate feeds.example.pem beside this file,
+which the client must trust (stubs/run.sh adds it to Mono's trust store).
 
 Usage: server.py [port]   (default 8765)
 """
