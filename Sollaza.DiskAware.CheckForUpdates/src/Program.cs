@@ -84,10 +84,10 @@ namespace Sollaza.DiskAware.CheckForUpdates
 							AllowDialogCancellation = true
 						};
 
-						// 4 is the value of DialogResult.Retry, so only the Retry button repeats
-						// the check. Cancel or closing the dialog ends the loop. The progress dialog
-						// stays open for a retry's result, and a cancel is only the user's own.
-						if (dialog.Show().SelectedButtonID == 4)
+						// Only the Retry button repeats the check. Cancel or closing the dialog ends
+						// the loop. The progress dialog stays open for a retry's result, and a cancel
+						// is only the user's own.
+						if (dialog.Show().SelectedButtonID == (int)DialogResult.Retry)
 						{
 							retry = true;
 						}
@@ -178,9 +178,8 @@ namespace Sollaza.DiskAware.CheckForUpdates
 
 			dialog.CustomButtons.Add(DialogResult.Yes, Properties.Resources.MoreInformationButton);
 
-			// 6 is the value of DialogResult.Yes, the ID given to the More information button
-			// added above.
-			if (dialog.Show(_taskDialogWindow).SelectedButtonID == 6)
+			// DialogResult.Yes is the ID given to the More information button added above.
+			if (dialog.Show(_taskDialogWindow).SelectedButtonID == (int)DialogResult.Yes)
 			{
 				// Opens the update URL with the shell's default handler.
 				System.Diagnostics.Process.Start(e.UpdateUrl);
