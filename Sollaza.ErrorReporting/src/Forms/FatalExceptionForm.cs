@@ -33,7 +33,7 @@ namespace Sollaza.ErrorReporting.Forms
             _exception = exception;
         }
 
-        private void ReportExceptionForm_Load(object sender, EventArgs e)
+        private void FatalExceptionForm_Load(object sender, EventArgs e)
         {
             Text = AssemblyInformation.Title;
             assemblyIconPictureBox.Image = AssemblyInformation.Icon.ToBitmap();
@@ -165,7 +165,7 @@ namespace Sollaza.ErrorReporting.Forms
             MinimizeBox = false;
             Name = "FatalExceptionForm";
             TopMost = true;
-            Load += ReportExceptionForm_Load;
+            Load += FatalExceptionForm_Load;
             contentPanel.ResumeLayout(false);
             contentPanel.PerformLayout();
             ((ISupportInitialize)assemblyIconPictureBox).EndInit();
