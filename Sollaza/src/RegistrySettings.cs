@@ -39,8 +39,7 @@ namespace Sollaza
         {
             // we don't handle dates natively, so we cheat and format them as strings.
             // that should allow you to directly change them in the registry editor..
-            Type d = typeof(DateTime);
-            if (typeof(T) == d)
+            if (typeof(T) == typeof(DateTime))
             {
                 string defaultKeyString = ((DateTime)(object)defaultValue).ToString("O");
                 string result = GetValue<string>(qualifier, valueName, defaultKeyString);
@@ -86,12 +85,9 @@ namespace Sollaza
         /// <param name="value"></param>
         public static void SetValue<T>(string qualifier, string valueName, T value)
         {
-            Type d = typeof(DateTime);
-
-            if (typeof(T) == d)
+            if (typeof(T) == typeof(DateTime))
             {
-                DateTime v = (DateTime)(object)value;
-                SetValue<string>(qualifier, valueName, v.ToString("O"));
+                SetValue<string>(qualifier, valueName, ((DateTime)(object)value).ToString("O"));
                 return;
             }
 
