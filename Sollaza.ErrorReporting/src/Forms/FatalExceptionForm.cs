@@ -68,9 +68,8 @@ namespace Sollaza.ErrorReporting.Forms
 
             // Measured after the move, so this already holds the main instruction's growth too.
             int contentBottom = contentLabel.Bottom;
-            int contentHeightDelta = contentBottom - originalContentBottom;
+            int windowResizeHeightDelta = contentBottom - originalContentBottom;
 
-            int windowResizeHeightDelta = contentHeightDelta;
             contentPanel.Height += windowResizeHeightDelta;
             Height += windowResizeHeightDelta;
 

@@ -202,10 +202,9 @@ namespace Sollaza.ErrorReporting.Forms
             // as well as the content label's own growth. Example: main grows 15 and content 30,
             // giving 45 here, which is the whole growth, and the form moving up 22.
             int contentBottom = contentLabel.Bottom;
-            int contentHeightDelta = contentBottom - originalContentBottom;
 
             // adjust the panel and form by the increase in the two string labels
-            int windowResizeHeightDelta = contentHeightDelta;
+            int windowResizeHeightDelta = contentBottom - originalContentBottom;
             contentPanel.Height += windowResizeHeightDelta;
             Height += windowResizeHeightDelta;
 
@@ -280,23 +279,19 @@ namespace Sollaza.ErrorReporting.Forms
 
         private void ShowFailure(string mainInstruction, string errorMessage)
         {
-            string caption = AssemblyInformation.Title;
-            string content = errorMessage;
-            
             new Sollaza.Controls.TaskDialog
             {
-                Caption = caption,
+                Caption = AssemblyInformation.Title,
                 CommonIcon = Sollaza.Controls.TaskDialog.CommonIconTypes.Error,
                 CommonButtons = Sollaza.Controls.TaskDialog.CommonButtonTypes.Close,
                 AllowDialogCancellation = true,
                 MainInstruction = mainInstruction,
-                Content = content
+                Content = errorMessage
             }.Show(this);
         }
 
         private void ShowSendSuccess(Guid reportID)
         {
-            string caption = AssemblyInformation.Title;
             string subject = string.Format("My recent error report ({0})", reportID);
             // The report ID goes into the support page's subject field.
             // EscapeDataString percent-encodes the spaces and parentheses so the whole subject
@@ -305,7 +300,7 @@ namespace Sollaza.ErrorReporting.Forms
 
             var dialog = new Sollaza.Controls.TaskDialog
             {
-                Caption = caption,
+                Caption = AssemblyInformation.Title,
                 CustomIcon = AssemblyInformation.Icon,
                 CommonButtons = Sollaza.Controls.TaskDialog.CommonButtonTypes.Close,
                 AllowDialogCancellation = true,
@@ -344,7 +339,7 @@ namespace Sollaza.ErrorReporting.Forms
             DateTime now = DateTime.Now;
 
             string fileName;
-            if (_errorReport.Exception as SubmitDiagnosticsException != null)
+            if (_errorReport.Exception is SubmitDiagnosticsException)
             {
                 fileName = string.Format(
                     "{0} diagnostics ({1:D4}-{2:D2}-{3:D2} {4:D2}-{5:D2}-{6:D2}).saencryptedreport",
