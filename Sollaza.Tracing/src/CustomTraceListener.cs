@@ -130,10 +130,10 @@ namespace Sollaza.Tracing
             var existingFiles = filesInFolder.EnumerateFiles(_fileNamePrefix + "*");
 
             // Oldest file we know about
-            var lastFile = existingFiles.OrderBy(file => file.LastWriteTime).FirstOrDefault();
+            var oldestFile = existingFiles.OrderBy(file => file.LastWriteTime).FirstOrDefault();
 
             // Default for no files exist
-            if (lastFile == null)
+            if (oldestFile == null)
             {
                 logFileName = _fileNamePrefix + ".0.log";
             }
@@ -151,7 +151,7 @@ namespace Sollaza.Tracing
             {
                 // At the limit, the file with the oldest write time is reused; StreamWriter
                 // overwrites it rather than appending.
-                logFileName = lastFile.Name;
+                logFileName = oldestFile.Name;
             }
 
             logFileName = Path.Combine(logFileDirectory, logFileName);
