@@ -164,7 +164,7 @@ namespace Sollaza.Tracing
             _writer.AutoFlush = true;
         }
 
-        private object GetPidTid()
+        private string GetPidTid()
         {
             if (AddPidTid)
             {
